@@ -1,0 +1,7 @@
+namespace CyteNix.Data
+{
+    public interface IFieldsViewModel
+    {
+        IBatchViewModel Parent { get; set; }
+    }
+}

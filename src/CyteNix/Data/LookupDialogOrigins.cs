@@ -1,0 +1,9 @@
+namespace CyteNix.Data
+{
+	public enum LookupDialogOrigins
+	{
+		ValidationRule,
+		Database,
+		Script
+	}
+}

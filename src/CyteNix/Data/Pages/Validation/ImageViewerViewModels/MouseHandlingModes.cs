@@ -1,0 +1,15 @@
+namespace CyteNix.Data.Validation.ImageViewerViewModels
+{
+	public enum MouseHandlingMode
+	{
+		None,
+		DraggingRectangles,
+		ZoneSelection,
+		Panning,
+		Zooming,
+		TextSelection,
+		FixedSelection,
+		MultiSelection,
+		ZoomSelection
+	}
+}
