@@ -1,5 +1,4 @@
 using CEActValidation;
-using CECommon.Tables.Forms;
 using CECommon;
 using Microsoft.AspNetCore.Components;
 using CyteNix.Data.Validation.FieldsViewModels;
@@ -46,6 +45,9 @@ namespace CyteNix.Pages.Validation.Components
         /// <param name="args">Information about the invoked command and the item it is invoked for</param>
         protected async Task UpdateHandler(GridCommandEventArgs args)
         {
+            var row = (FieldTableRowViewModel)args.Item;
+            row.Fields[int.Parse(System.Text.RegularExpressions.Regex.Match(args.Field, @"\d+").Value)].Value = args.Value?.ToString();
+            StateHasChanged();
         }
 
         /// <summary>

@@ -1,10 +1,7 @@
 using CECommon.Structures;
 using CEScriptObjects;
-using CyteNix.Data.Batching;
-using CyteNix.Data.Common;
 using CyteNix.Data.Validation.ImageViewerViewModels;
 
-using CyteNix.Localization;
 using Microsoft.AspNetCore.Html;
 using Microsoft.AspNetCore.Mvc.Rendering;
 using Microsoft.JSInterop;
@@ -158,6 +155,7 @@ public class JsInteropHelper : IDisposable
                 case 13: //Enter
                     break;
             }
+            ViewModel.StateHasChanged(ViewRegions.Dialogs);
         }
         catch (Exception ex)
         {

@@ -6,11 +6,8 @@ using CECommon.Structures;
 
 using CEActValidation;
 using MatBlazor;
-using CyteNix.Data.Batching.Viewers;
-using CyteNix.Data.Common;
 using CyteNix.Data.Shared.StructureViewModels;
 using CyteNix.Data.Validation;
-using CyteNix.Localization;
 using System;
 using System.Collections.Generic;
 using System.Linq;

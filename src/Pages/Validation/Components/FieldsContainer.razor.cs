@@ -1,4 +1,3 @@
-using CECommon.Logging;
 using CECommon.Structures;
 using CEActValidation;
 using CEActValidation.Settings.ValidationRules;

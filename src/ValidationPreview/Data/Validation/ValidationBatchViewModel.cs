@@ -1,10 +1,8 @@
 using System.Collections.ObjectModel;
-using CECommon.Helpers;
 using CECommon.Interfaces;
-using CECommon.Models.BatchAnnotations.ResultAnnotations;
-using CECommon.Settings.BatchStatistics;
 using CECommon.Structures;
 using CEActValidation.Settings;
+using CECommon.Settings;
 using CEImport;
 using Microsoft.Extensions.Localization;
 using Microsoft.JSInterop;
@@ -555,6 +553,26 @@ namespace CyteNix.Data.Validation
 
         protected internal override void SearchDocument()
         {
+            if (!CanDocSearch || string.IsNullOrWhiteSpace(DocumentSearchText))
+            {
+                return;
+            }
+
+            CanDocSearch = false;
+            foreach (var doc in Documents)
+            {
+                doc.IsSearchMatchVisibility = doc.Document.ExtractionResults.Results.Any(p => p.Value.Contains(DocumentSearchText, StringComparison.InvariantCultureIgnoreCase));
+            }
+
+            DocumentSearchVisibility = true;
+            var firstMatch = Documents.FirstOrDefault(p => p.IsSearchMatchVisibility);
+            if (firstMatch != null)
+            {
+                CurrentDocumentViewer = firstMatch;
+                DocumentSearchIndexViewer = Documents.Where(p => p.IsSearchMatchVisibility).ToList().IndexOf(firstMatch) + 1;
+            }
+
+            StateHasChanged?.Invoke(ViewRegions.Documents);
         }
 
         public void BatchSave()

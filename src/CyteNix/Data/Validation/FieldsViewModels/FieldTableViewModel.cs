@@ -2,7 +2,6 @@ using CEActValidation;
 using CEActValidation.Settings;
 using CECommon.Interfaces;
 using CECommon.Structures;
-using CECommon.Utils.ExtensionMethods;
 using CyteNix.Data.Shared.PagesViewModels;
 using System;
 using System.Collections.Generic;
@@ -91,6 +90,7 @@ namespace CyteNix.Data.Validation.FieldsViewModels
 			}
 
 			int rowsCount = this.ValidationFields.First().ExtractionResult.Alternatives.Count();
+			this.Rows.CollectionChanged -= Rows_CollectionChanged;
 			for (int i = 0; i < rowsCount; i++)
 			{
 				FieldTableRowViewModel newRow = new FieldTableRowViewModel(null, this);
@@ -100,6 +100,7 @@ namespace CyteNix.Data.Validation.FieldsViewModels
 				}
 				this.Rows.Add(newRow);
 			}
+			this.Rows.CollectionChanged += Rows_CollectionChanged;
 		}
 
 		public Point SelectedIndex

@@ -9,7 +9,6 @@ using System.Drawing;
 using System.IO;
 using System.Linq;
 using CyteNix.Data.Validation.FieldsViewModels;
-using CyteNix.MatBlazorExtensions;
 using CyteNix.Services;
 
 namespace CyteNix.Data.Validation.ImageViewerViewModels

@@ -8,7 +8,6 @@ using CEActValidation.Settings.ValidationRules;
 using CECommon.Structures;
 using CEScriptObjects;
 using CyteNix.Data.Validation;
-using CyteNix.Data.Validation.ElementFactories;
 
 namespace CyteNix.Data.Validation.FieldsViewModels;
 
@@ -180,7 +179,7 @@ public class FieldsViewModel : BaseFieldsViewModel, IDisposable
 
         Fields.Where(p => p is FieldTableViewModel).Select(p => p as FieldTableViewModel).ToList().ForEach(p => p.GenerateTable());
 
-        Tabs = Settings.DocumentTemplate.Tabs.ToList();
+        Tabs = template.Tabs.ToList();
     }
 
     internal override void MoveToNextField()

@@ -1,5 +1,4 @@
 using CECommon.Interfaces;
-using CECommon.Persistence;
 using CECommon.Settings;
 using CECommon.Structures;
 using CEActExtraction.Settings.ExtractionTypes;

@@ -534,7 +534,7 @@ internal class ScriptEventHelperV : ScriptEventHelperBase
     /// Processes the lookup dialog closed event.
     /// </summary>
     /// <param name="dialogName">The name of the dialog that was closed.</param>
-    internal void ProcessLookupDialogClosed(
+    protected internal override void ProcessLookupDialogClosed(
         WorkflowDocument doc,
         string dialogName,
         string scriptName,

@@ -8,7 +8,6 @@ using Microsoft.AspNetCore.Components.Web;
 using Microsoft.Extensions.Localization;
 using CyteNix.Data.Shared.StructureViewModels;
 using Telerik.Blazor.Components;
-using Telerik.DataSource;
 
 namespace CyteNix.Pages.Validation.Components
 {   
