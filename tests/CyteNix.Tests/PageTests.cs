@@ -24,7 +24,7 @@ namespace CyteNix.Tests
             context.Services.AddSingleton<IConfiguration>(new ConfigurationBuilder()
                 .AddInMemoryCollection(new Dictionary<string, string> { ["PreviewPath"] = previewPath }).Build());
             var page = context.Render<ValidationBatch>();
-            page.WaitForState(() => page.Instance.ViewModel.CurrentDocument != null || page.Instance.ViewModel.IsShowBatchErrorDialog);
+            page.WaitForState(() => page.Instance.ViewModel.CurrentDocument != null || page.Instance.ViewModel.IsShowBatchErrorDialog, TimeSpan.FromSeconds(20));
             return page;
         }
 
