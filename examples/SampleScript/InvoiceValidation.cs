@@ -23,12 +23,15 @@ namespace SampleScript
 
         public override void Document_Validated(SCDocument document)
         {
-            document.Fields["Category"].Value = "Checked";
+            if (string.IsNullOrEmpty(document.Fields["Supplier"].Value))
+            {
+                document.Fields["Supplier"].Value = "No supplier";
+            }
         }
 
         public override void Field_AfterChanged(SCDocument document, SCExtractionResult field)
         {
-            document.Fields["Reference"].Value = field.Name + " changed to " + field.Value;
+            document.Fields["Category"].Value = field.Value == "Credit note" ? "Refunds" : "Sales";
         }
 
         public override void ComboBox_BeforeDropDown(SCDocument document, string fieldName, List<SCValidationListItem> items)

@@ -1,5 +1,6 @@
 using System.Reflection;
 using CyteNix.Data.Validation;
+using CyteNix.Data.Validation.FieldsViewModels;
 using CyteNix.Pages;
 using CyteNix.Services;
 using Microsoft.Extensions.Localization;
@@ -36,6 +37,11 @@ namespace CyteNix.Tests
         public List<string> Moves { get; } = new();
 
         public string TempFile(string name) => Path.Combine(PreviewPath, "temp", name);
+
+        /// <summary>
+        /// The view model of a document field by name.
+        /// </summary>
+        public static FieldBaseViewModel Field(ValidationBatchViewModel vm, string name) => vm.FieldsViewModel.Fields.First(p => p.Name == name);
 
         /// <summary>
         /// Loads the sample batch into a view model wired like the page wires it.
