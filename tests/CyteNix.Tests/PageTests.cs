@@ -1,4 +1,5 @@
 using Bunit;
+using CyteNix.Data.Validation.FieldsViewModels;
 using CyteNix.Pages;
 using CyteNix.Pages.Validation.Components;
 using CyteNix.Services;
@@ -25,6 +26,7 @@ namespace CyteNix.Tests
                 .AddInMemoryCollection(new Dictionary<string, string> { ["PreviewPath"] = previewPath }).Build());
             var page = context.Render<ValidationBatch>();
             page.WaitForState(() => page.Instance.ViewModel.CurrentDocument != null || page.Instance.ViewModel.IsShowBatchErrorDialog, TimeSpan.FromSeconds(20));
+            page.InvokeAsync(() => { }).Wait();
             return page;
         }
 
@@ -42,6 +44,11 @@ namespace CyteNix.Tests
             Assert.Equal("Batch reference", page.FindComponents<FieldsContainer>()[1].Find(".fieldlabel").TextContent);
             Assert.Equal("inv-1001 ", page.Find("#InvoiceNumber").GetAttribute("value"));
             Assert.Equal("PREVIEW-1042", page.Find("#BatchReference").GetAttribute("value"));
+            Assert.Contains("Green", page.Find("#InvoiceNumber").GetAttribute("style"));
+            Assert.NotNull(page.Find(".field-combobox-invalid #InvoiceType"));
+
+            page.FindAll(".docheader")[1].Click();
+            Assert.Contains("Red", page.Find("#InvoiceNumber").GetAttribute("style"));
         }
 
         [Fact]
@@ -108,6 +115,35 @@ namespace CyteNix.Tests
             fields.Instance.FieldsViewModel.Fields.RemoveAll(p => p.Name == "Supplier");
             page.InvokeAsync(() => fields.Instance.NotifyStateHasChanged());
             page.WaitForAssertion(() => Assert.Contains("Missing fields: Supplier", page.Find(".fieldspanel").TextContent));
+        }
+
+        [Fact]
+        public void AChosenComboboxValueIsValidatedOnEnterAndTheNextInvalidFieldIsFocusedOnItsTab()
+        {
+            var page = Render(sample.PreviewPath);
+            Func<AngleSharp.Dom.IElement> type = () => page.FindAll(".fieldcontainer").First(p => p.QuerySelector("#InvoiceType") != null);
+
+            type().FocusIn();
+            page.Find(".field-combobox-selected").Click();
+            page.FindAll(".k-list li").First(p => p.TextContent == "Invoice").Click();
+            type().KeyDown(new Microsoft.AspNetCore.Components.Web.KeyboardEventArgs { Key = "Enter" });
+
+            page.WaitForAssertion(() => Assert.Contains("#5A8DEE", page.Find("#Reference").GetAttribute("style")));
+            Assert.Equal("Details", page.Find(".mdc-tab:has(span)").TextContent);
+            Assert.Contains(context.JSInterop.Invocations, p => p.Identifier == "validationFunctions.focus" && (string)p.Arguments[0] == "Reference");
+        }
+
+        [Fact]
+        public void ATableCellEditChangesTheRowAndTheTableValidity()
+        {
+            var page = Render(sample.PreviewPath);
+            var table = (FieldTableViewModel)page.Instance.ViewModel.FieldsViewModel.Fields.Single(p => p is FieldTableViewModel);
+
+            page.Find(".mdc-tab:nth-child(2)").Click();
+            page.Find(".k-grid td input").Change("Advice");
+
+            Assert.Equal("Advice|Travel", table.ValidationFields[0].ExtractionResult.Value);
+            Assert.False(table.IsValid);
         }
 
         [Fact]

@@ -7,6 +7,9 @@ using Microsoft.Extensions.Localization;
 using Microsoft.Extensions.Logging.Abstractions;
 using Microsoft.Extensions.Options;
 
+// The engine keeps the loaded batch's projects and profiles in static collections: one batch loads at a time.
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
 namespace CyteNix.Tests
 {
     /// <summary>
