@@ -143,11 +143,11 @@ namespace CyteNix.Pages
 
             if (ViewModel.IsShowBatchErrorDialog)
             {
-                BuildDialog(builder, 29, ViewModel.BatchErrorMessage, null, () => ViewModel.IsShowBatchErrorDialog = false);
+                builder.AddContent(29, Dialog(ViewModel.BatchErrorMessage, null, () => ViewModel.IsShowBatchErrorDialog = false));
             }
             if (ViewModel.IsShowDocumentFieldsCollectionDialog || ViewModel.IsShowBatchFieldsCollectionDialog)
             {
-                BuildDialog(builder, 30, null, content =>
+                builder.AddContent(30, Dialog(null, content =>
                 {
                     content.OpenElement(31, "table");
                     foreach (var info in ViewModel.FieldInfoCollection)
@@ -162,27 +162,26 @@ namespace CyteNix.Pages
                         content.CloseElement();
                     }
                     content.CloseElement();
-                }, () => ViewModel.IsShowDocumentFieldsCollectionDialog = ViewModel.IsShowBatchFieldsCollectionDialog = false);
+                }, () => ViewModel.IsShowDocumentFieldsCollectionDialog = ViewModel.IsShowBatchFieldsCollectionDialog = false));
             }
             if (ViewModel.IsShowPageTextDialog)
             {
                 var viewer = ViewModel.ImageViewerViewModel;
                 var page = viewer.CurrentMedium?.OcrResults?.FirstOrDefault()?.Pages.FirstOrDefault(p => p.PageIndex == viewer.PageIndex);
-                BuildDialog(builder, 35, string.Join(" ", page?.Words.Select(p => p.Text) ?? Enumerable.Empty<string>()), null, () => ViewModel.IsShowPageTextDialog = false);
+                builder.AddContent(35, Dialog(string.Join(" ", page?.Words.Select(p => p.Text) ?? Enumerable.Empty<string>()), null, () => ViewModel.IsShowPageTextDialog = false));
             }
             if (ModalService.IsVisible)
             {
-                BuildDialog(builder, 36, ModalService.Title, content => content.AddContent(37, ModalService.Message), () => ModalService.Close(true),
-                    ModalService.IsCancelVisible ? () => ModalService.Close(false) : null);
+                builder.AddContent(36, Dialog(ModalService.Title, content => content.AddContent(37, ModalService.Message), () => ModalService.Close(true),
+                    ModalService.IsCancelVisible ? () => ModalService.Close(false) : null));
             }
         }
 
         /// <summary>
         /// A dialog with a text, optional content, an OK button and an optional Cancel button.
         /// </summary>
-        private void BuildDialog(RenderTreeBuilder builder, int sequence, string text, RenderFragment content, Action close, Action cancel = null)
+        private RenderFragment Dialog(string text, RenderFragment content, Action close, Action cancel = null) => builder =>
         {
-            builder.OpenRegion(sequence);
             builder.OpenElement(0, "div");
             builder.AddAttribute(1, "class", "dialog");
             builder.OpenElement(2, "div");
@@ -203,8 +202,7 @@ namespace CyteNix.Pages
                 builder.CloseElement();
             }
             builder.CloseElement();
-            builder.CloseRegion();
-        }
+        };
 
         public void Dispose()
         {
