@@ -530,6 +530,7 @@ public class FieldsViewModel : BaseFieldsViewModel, IDisposable
             BaseParent.LookupDialog = dialog;
             BaseParent.IsLookupVisible = true;
             BaseParent.LookupDialogOrigin = LookupDialogOrigins.Database;
+            BaseParent.StateHasChanged?.Invoke(ViewRegions.LookupDialog);
         }
         catch (Exception)
         {
