@@ -77,11 +77,11 @@ namespace CyteNix.Tests
         }
 
         [Fact]
-        public void DocumentValidatedRunsWhenMovingOn()
+        public async Task DocumentValidatedRunsWhenMovingOn()
         {
             var vm = sample.Load();
 
-            vm.MoveToNextDocument().GetAwaiter().GetResult();
+            await vm.MoveToNextDocument();
 
             Assert.Equal("No supplier", vm.Documents[0].Document.ExtractionResults.Results.First(p => p.ExtractionField.Name == "Supplier").Value);
         }
