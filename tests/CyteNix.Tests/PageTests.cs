@@ -147,6 +147,16 @@ namespace CyteNix.Tests
         }
 
         [Fact]
+        public void ALookupButtonShowsTheDialogWithItsRecords()
+        {
+            var page = Render(sample.PreviewPath);
+
+            page.FindAll(".fields-btn-cont button").First(p => p.TextContent == "Find customer").Click();
+
+            page.WaitForAssertion(() => Assert.Equal(2, page.FindAll(".animatelookupshow tbody tr").Count));
+        }
+
+        [Fact]
         public void TheConfirmPopupRunsTheActionOnOk()
         {
             var page = Render(sample.PreviewPath);
