@@ -1,6 +1,5 @@
 // Stand-in for the CECommon engine library (not served by any registry): reading and writing the batch and OCR files
 // (JSON through Newtonsoft.Json) and deep copies.
-using System.Reflection;
 using CECommon.Structures;
 using CEImport;
 using Newtonsoft.Json;
@@ -98,19 +97,9 @@ namespace CECommon
 			return base.ResolveContract(type);
 		}
 
-		protected override JsonProperty CreateProperty(MemberInfo member, MemberSerialization memberSerialization)
-		{
-			var property = base.CreateProperty(member, memberSerialization);
-			if (!property.Writable && member is PropertyInfo info && info.GetSetMethod(true) != null)
-			{
-				property.Writable = true;
-			}
-			return property;
-		}
-
 		public Type BindToType(string assemblyName, string typeName)
 		{
-			return Types.FirstOrDefault(p => p.Name == typeName || p.FullName == typeName) ?? Type.GetType(typeName + ", " + assemblyName, true);
+			return Types.First(p => p.Name == typeName || p.FullName == typeName);
 		}
 
 		public void BindToName(Type serializedType, out string assemblyName, out string typeName)

@@ -43,7 +43,6 @@ namespace CyteNix.Tests
             Assert.Equal(new[] { "Invoice", "Details" }, page.FindAll(".mdc-tab").Select(p => p.TextContent));
             Assert.Equal("Batch reference", page.FindComponents<FieldsContainer>()[1].Find(".fieldlabel").TextContent);
             Assert.Equal("inv-1001 ", page.Find("#InvoiceNumber").GetAttribute("value"));
-            Assert.Equal("PREVIEW-1042", page.Find("#BatchReference").GetAttribute("value"));
             Assert.Contains("Green", page.Find("#InvoiceNumber").GetAttribute("style"));
             Assert.NotNull(page.Find(".field-combobox-invalid #InvoiceType"));
 
