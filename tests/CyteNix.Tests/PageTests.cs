@@ -133,16 +133,35 @@ namespace CyteNix.Tests
         }
 
         [Fact]
-        public void ATableCellEditChangesTheRowAndTheTableValidity()
+        public void ATableCellEditChangesItsRowAndIsValidatedInTheFlow()
         {
             var page = Render(sample.PreviewPath);
-            var table = (FieldTableViewModel)page.Instance.ViewModel.FieldsViewModel.Fields.Single(p => p is FieldTableViewModel);
+            var viewModel = page.Instance.ViewModel;
+            var table = (FieldTableViewModel)viewModel.FieldsViewModel.Fields.Single(p => p is FieldTableViewModel);
+            Func<AngleSharp.Dom.IElement> type = () => page.FindAll(".fieldcontainer").First(p => p.QuerySelector("#InvoiceType") != null);
+            var enter = new Microsoft.AspNetCore.Components.Web.KeyboardEventArgs { Key = "Enter" };
 
             page.Find(".mdc-tab:nth-child(2)").Click();
-            page.Find(".k-grid td input").Change("Advice");
-
-            Assert.Equal("Advice|Travel", table.ValidationFields[0].ExtractionResult.Value);
+            page.FindAll(".k-grid td input")[3].Change("30.75");
+            Assert.Equal("100.00|30.75", table.ValidationFields[1].ExtractionResult.Value);
             Assert.False(table.IsValid);
+
+            page.Find(".mdc-tab").Click();
+            type().FocusIn();
+            page.Find(".field-combobox-selected").Click();
+            page.FindAll(".k-list li").First(p => p.TextContent == "Invoice").Click();
+            type().KeyDown(enter);
+            page.Find("#Reference").FocusIn();
+            page.Find("#Reference").Change("R-1");
+            page.Find("#Reference").KeyUp(enter);
+            Assert.IsType<FieldTableFieldViewModel>(viewModel.FieldsViewModel.SelectedField);
+            page.Find("#Supplier").KeyUp(enter);
+
+            page.WaitForAssertion(() => Assert.Same(viewModel.Documents[1], viewModel.CurrentDocument));
+            page.FindAll(".docheader")[0].Click();
+            page.Find(".mdc-tab:nth-child(2)").Click();
+            Assert.Equal(new[] { "Consulting", "100.00", "Travel", "30.75" }, page.FindAll(".k-grid td input").Select(p => p.GetAttribute("value")));
+            Assert.True(table.IsValid);
         }
 
         [Fact]

@@ -6,7 +6,7 @@ namespace CyteNix.Data.Validation.FieldsViewModels
 {
 	public class FieldTableFieldViewModel : FieldBaseViewModel
 	{
-		public FieldTableFieldViewModel(ValidationField field, Alternative alt, FieldTableRowViewModel parent) : base(field, null) 
+		public FieldTableFieldViewModel(ValidationField field, Alternative alt, FieldTableRowViewModel parent) : base(field, parent.ParentTable.Parent) 
         {
 			this.Alternative = alt;
 			this.ParentRow = parent;

@@ -479,7 +479,10 @@ namespace CyteNix.Data.Validation.FieldsViewModels
                     var parent = this.Parent;
 
                     this.Field.ExtractionResult.IsValidationConfirmed = true;
-                    this.Field.ExtractionResult.Value = this.Value;
+                    if (this is not FieldTableFieldViewModel)
+                    {
+                        this.Field.ExtractionResult.Value = this.Value;
+                    }
 
                     if (this.IsForced || this.Field.ExtractionResult.IsValidationFieldIgnored)
                     {
