@@ -51,21 +51,37 @@ namespace Telerik.Blazor.Components
 			builder.AddComponentParameter(5, "IsFixed", true);
 			builder.AddComponentParameter(6, "ChildContent", GridColumns);
 			builder.CloseComponent();
-			builder.OpenElement(7, "table");
-			builder.OpenElement(8, "thead");
-			builder.OpenElement(9, "tr");
-			foreach (var column in Columns)
+			builder.OpenComponent<GridTable<TItem>>(7);
+			builder.AddComponentParameter(8, "Grid", this);
+			builder.CloseComponent();
+			builder.CloseElement();
+		}
+	}
+
+	/// <summary>
+	/// The table of a grid; rendered after the grid's columns, so that it shows the columns as they are now.
+	/// </summary>
+	internal class GridTable<TItem> : ComponentBase
+	{
+		[Parameter] public TelerikGrid<TItem> Grid { get; set; }
+
+		protected override void BuildRenderTree(RenderTreeBuilder builder)
+		{
+			builder.OpenElement(0, "table");
+			builder.OpenElement(1, "thead");
+			builder.OpenElement(2, "tr");
+			foreach (var column in Grid.Columns)
 			{
 				builder.OpenElement(10, "th");
 				builder.AddContent(11, column.Title);
 				builder.CloseElement();
 			}
 			builder.CloseElement();
-			if (FilterMode == GridFilterMode.FilterRow)
+			if (Grid.FilterMode == GridFilterMode.FilterRow)
 			{
 				builder.OpenElement(12, "tr");
 				builder.AddAttribute(13, "class", "k-filter-row");
-				foreach (var column in Columns)
+				foreach (var column in Grid.Columns)
 				{
 					builder.OpenElement(14, "td");
 					builder.AddContent(15, column.FilterCellTemplate?.Invoke(new FilterCellTemplateContext()));
@@ -76,21 +92,21 @@ namespace Telerik.Blazor.Components
 			builder.CloseElement();
 			builder.OpenElement(16, "tbody");
 			int index = 0;
-			foreach (var item in Data ?? Enumerable.Empty<TItem>())
+			foreach (var item in Grid.Data ?? Enumerable.Empty<TItem>())
 			{
 				builder.OpenElement(17, "tr");
 				builder.AddAttribute(18, "class", index++ % 2 == 1 ? "k-alt" : "");
-				builder.AddAttribute(19, "onclick", EventCallback.Factory.Create<MouseEventArgs>(this, () => OnRowClick.InvokeAsync(new GridRowClickEventArgs { Item = item })));
-				foreach (var column in Columns)
+				builder.AddAttribute(19, "onclick", EventCallback.Factory.Create<MouseEventArgs>(this, () => Grid.OnRowClick.InvokeAsync(new GridRowClickEventArgs { Item = item })));
+				foreach (var column in Grid.Columns)
 				{
 					string value = ItemReader.Read(item, column.Field)?.ToString();
 					builder.OpenElement(20, "td");
-					if (EditMode == GridEditMode.Incell)
+					if (Grid.EditMode == GridEditMode.Incell)
 					{
 						builder.OpenElement(21, "input");
 						builder.AddAttribute(22, "value", value);
 						builder.AddAttribute(23, "onchange", EventCallback.Factory.Create<ChangeEventArgs>(this, e =>
-							OnUpdate.InvokeAsync(new GridCommandEventArgs { Item = item, Field = column.Field, Value = e.Value })));
+							Grid.OnUpdate.InvokeAsync(new GridCommandEventArgs { Item = item, Field = column.Field, Value = e.Value })));
 						builder.CloseElement();
 					}
 					else
@@ -101,7 +117,6 @@ namespace Telerik.Blazor.Components
 				}
 				builder.CloseElement();
 			}
-			builder.CloseElement();
 			builder.CloseElement();
 			builder.CloseElement();
 		}

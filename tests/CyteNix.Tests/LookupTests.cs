@@ -70,13 +70,15 @@ namespace CyteNix.Tests
         }
 
         [Fact]
-        public void ARelationalLookupReadsTheMariaDbTable()
+        public void ARelationalLookupAfterOneWithMoreColumnsReadsTheMariaDbTable()
         {
             var connection = Environment.GetEnvironmentVariable("CYTENIX_TEST_MARIADB");
             Assert.False(string.IsNullOrEmpty(connection), "CYTENIX_TEST_MARIADB names the MariaDB database of the sample's suppliers table");
             ((ValidationFormLookupBaseDatabase)Button("SqlLookup").LookupTypeObject).Database.ConnectionString = connection;
 
+            Assert.Equal(2, Open("CsvLookup").Length);
             Assert.Equal(new[] { "Northwind|Netherlands", "Contoso|Belgium", "Fabrikam|Germany" }, Open("SqlLookup"));
+            Assert.Equal(new[] { "Supplier", "Country" }, dialog.FindAll("th").Select(p => p.TextContent));
             Assert.Equal(new[] { "Fabrikam|Germany" }, Search("*kam"));
             dialog.Find("tbody tr").Click();
 
