@@ -19,18 +19,26 @@ namespace CyteNix.Tests
         }
 
         [Fact]
-        public void DeletingAPageRemovesItFromThePdfPagesOcrAndZones()
+        public void DeletingAPageRemovesItFromThePdfPagesOcrAndZonesAndShowsTheNextPage()
         {
             var vm = sample.Load();
             var medium = vm.CurrentDocument.Document.Media[0];
             vm.PagesViewModel.SelectedPage = vm.PagesViewModel.Pages[1];
+            var secondPage = vm.ImageViewerViewModel.CurrentImageBase64;
+            vm.PagesViewModel.SelectedPage = vm.PagesViewModel.Pages[0];
 
             vm.PagesViewModel.RemovePage();
             sample.Modal.Close(true);
 
             Assert.Equal((1, 1, 1, 1), (vm.PagesViewModel.Pages.Count, vm.ImageViewerViewModel.PageCount, PdfPages(medium), medium.OcrResults[0].Pages.Count));
-            Assert.Null(Field(vm, "CustomerName").Field.ExtractionResult.Alternatives[0].Line);
-            Assert.NotNull(Field(vm, "InvoiceNumber").Field.ExtractionResult.Alternatives[0].Line);
+            Assert.Equal((secondPage, true), (vm.ImageViewerViewModel.CurrentImageBase64, vm.PagesViewModel.Pages[0].IsSelected));
+            Assert.Null(Field(vm, "InvoiceNumber").Field.ExtractionResult.Alternatives[0].Line);
+            Assert.Equal(0, Field(vm, "CustomerName").Field.ExtractionResult.Alternatives[0].PageIndex);
+            Assert.Contains(vm.ImageViewerViewModel.Zones, p => p.Header == "CustomerName" && p.Y > 0);
+
+            vm.CurrentDocumentViewer = vm.Documents[1];
+            vm.CurrentDocumentViewer = vm.Documents[0];
+            Assert.Equal("Page", vm.CurrentDocument.Document.Media[0].OcrResults[0].Pages.Single().Words[0].Text);
         }
 
         [Fact]

@@ -182,6 +182,7 @@ public class PagesViewModel : IDisposable
                     selectedpage.StoredOcrPages.Add(ocrResult.ProfileId, ocrResult.Pages[idx]);
                     ocrResult.DeletePage(idx);
                 }
+                Crypto.SerializeOcrResults(medium.OcrResultsExportFile + (medium.OcrResultsExportFile.EndsWith(".tmp") ? "" : ".tmp"), medium.OcrResults, Parent.DocProcess.ProcessId);
                 medium.PageCount = medium.ValidationPages.Count;
                 Pages.Clear();
                 var tempPages = new List<TreePageViewModel>();
@@ -193,7 +194,8 @@ public class PagesViewModel : IDisposable
                         tempPages.Add(new TreePageViewModel(Document.Document.Media[0], Document.Document.Media[0].ValidationPages[i], Document));
                     }
                     pages = tempPages;
-                    Parent.SetCurrentPageIndex(Math.Min(idx, tempPages.Count - 1));
+                    Parent.SetCurrentPageIndex(-1);
+                    SelectedPage = tempPages[Math.Min(idx, tempPages.Count - 1)];
                 }
 
             }
