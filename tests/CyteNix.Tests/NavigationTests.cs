@@ -17,6 +17,7 @@ namespace CyteNix.Tests
         {
             var vm = sample.Load();
             BaseBatchViewModel list = vm;
+            Assert.Equal(1, list.DocumentsPagerIndex);
 
             vm.SelectNextDocument();
             Assert.Equal(2, vm.DocumentIndexViewer);
@@ -38,13 +39,17 @@ namespace CyteNix.Tests
         {
             var vm = sample.Load();
             var image = vm.ImageViewerViewModel;
+            var pages = vm.PagesViewModel.Pages;
             var first = image.CurrentImageBase64;
 
-            vm.PagesViewModel.SelectedPage = vm.PagesViewModel.Pages[1];
+            vm.PagesViewModel.SelectedPage = pages[1];
             Assert.Equal(1, image.PageIndex);
             Assert.NotEqual(first, image.CurrentImageBase64);
             image.PageFirst();
-            Assert.Equal(first, image.CurrentImageBase64);
+            Assert.Equal((first, true, false), (image.CurrentImageBase64, pages[0].IsSelected, pages[1].IsSelected));
+            vm.PagesViewModel.SelectedPage = pages[1];
+            Assert.Equal(1, image.PageIndex);
+            image.PagePrev();
             image.PageNext();
             image.PagePrev();
             Assert.Equal(0, image.PageIndex);
@@ -52,7 +57,7 @@ namespace CyteNix.Tests
             Assert.Equal(1, image.PageIndex);
             image.SetPageIndexViewer("1");
             image.SetPageIndexViewer("3");
-            Assert.Equal("1", image.PageIndexViewerString);
+            Assert.Equal(("1", true), (image.PageIndexViewerString, pages[0].IsSelected));
         }
 
         [Fact]

@@ -191,6 +191,7 @@ namespace CyteNix.Data.Validation
                         ImageViewerViewModel.PageIndex = 0;
 
                         DocumentIndexViewer =  Documents.IndexOf(value) + 1;
+                        base.SelectedPageIndex = DocumentIndexViewer - 1;
                     }
 
                     if (currentDocument != null && currentDocument.IsSearchMatchVisibility)
@@ -274,6 +275,7 @@ namespace CyteNix.Data.Validation
                     DocumentIndexViewer = Documents.IndexOf(value) + 1;
 
                     currentDocument = value;
+                    base.SelectedPageIndex = DocumentIndexViewer - 1;
                     if (currentDocument != null && DocumentSearchVisibility)
                     {
                         DocumentSearchIndexViewer = Documents

@@ -300,6 +300,7 @@ namespace CyteNix.Data.Validation.ImageViewerViewModels
                         }
 
                         UpdateZoneSelectionZones();
+                        Parent.PagesViewModel.SelectedPageIndex = pageIndex;
 
                         Log.Debug("PageIndex set");
                     }
