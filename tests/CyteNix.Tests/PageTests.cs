@@ -117,6 +117,23 @@ namespace CyteNix.Tests
         }
 
         [Fact]
+        public void ACheckboxClickSetsTheOmrReturnValueThatStaysAfterSwitchingDocuments()
+        {
+            var page = Render(sample.PreviewPath);
+            var viewModel = page.Instance.ViewModel;
+
+            page.Find("#Paid").Change(false);
+            Assert.Equal("", viewModel.Documents[0].Document.ExtractionResults.Results.First(p => p.ExtractionField.Name == "Paid").Value);
+            page.FindAll(".docheader")[1].Click();
+            page.Find("#Paid").Change(true);
+            Assert.True(page.Find("#Paid").HasAttribute("checked"));
+            page.FindAll(".docheader")[0].Click();
+            Assert.False(page.Find("#Paid").HasAttribute("checked"));
+            page.FindAll(".docheader")[1].Click();
+            Assert.Equal("X", Sample.Field(viewModel, "Paid").Value);
+        }
+
+        [Fact]
         public void AChosenComboboxValueIsValidatedOnEnterAndTheNextInvalidFieldIsFocusedOnItsTab()
         {
             var page = Render(sample.PreviewPath);
