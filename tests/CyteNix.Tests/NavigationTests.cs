@@ -81,7 +81,7 @@ namespace CyteNix.Tests
 
             vm.DocumentSearchText = "nothing like it";
             vm.SearchDocument();
-            Assert.Equal(0, vm.DocumentSearchCount);
+            Assert.Equal((0, 0), (vm.DocumentSearchIndexViewer, vm.DocumentSearchCount));
             vm.ClearSearchDocument();
             vm.SearchDocument();
             Assert.False(vm.DocumentSearchVisibility);

@@ -567,6 +567,7 @@ namespace CyteNix.Data.Validation
             }
 
             DocumentSearchVisibility = true;
+            DocumentSearchIndexViewer = 0;
             var firstMatch = Documents.FirstOrDefault(p => p.IsSearchMatchVisibility);
             if (firstMatch != null)
             {
