@@ -1,3 +1,4 @@
+using CEActValidation.Settings;
 using CyteNix.Data;
 using CyteNix.Data.Validation;
 using CyteNix.Data.Validation.ImageViewerViewModels;
@@ -32,6 +33,17 @@ namespace CyteNix.Tests
             Assert.Equal(1, list.DocumentsPagerIndex);
             vm.ToggleDocumentsMenuCollapse();
             Assert.False(vm.IsDocumentsMenuExpanded);
+        }
+
+        [Fact]
+        public void InABatchWithAProfilePerDocumentTypeTheBatchFormKeepsTheBatchProfile()
+        {
+            var vm = sample.Load();
+            vm.Settings.ProfileType = ValidationProfileTypes.Multiple;
+
+            vm.CurrentDocumentViewer = vm.Documents[1];
+
+            Assert.Same(vm.Settings, vm.BatchFieldsViewModel.Settings);
         }
 
         [Fact]

@@ -5,6 +5,9 @@ using CyteNix.Pages.Validation.Components;
 using CyteNix.Services;
 using Microsoft.Extensions.Configuration;
 using Microsoft.Extensions.DependencyInjection;
+using Serilog;
+using Serilog.Core;
+using Serilog.Events;
 
 namespace CyteNix.Tests
 {
@@ -65,9 +68,19 @@ namespace CyteNix.Tests
         [Fact]
         public void AFolderWithoutABatchShowsTheBatchError()
         {
+            var logged = new LogEvents();
+            Log.Logger = new LoggerConfiguration().WriteTo.Sink(logged).CreateLogger();
+
             var page = Render(Path.Combine(sample.PreviewPath, "missing"));
+            Log.CloseAndFlush();
 
             Assert.Equal("The batch could not be opened.", page.Find(".dialog div").TextContent);
+            Assert.IsType<DirectoryNotFoundException>(logged.Single(p => p.Level == LogEventLevel.Error).Exception);
+        }
+
+        private sealed class LogEvents : List<LogEvent>, ILogEventSink
+        {
+            public void Emit(LogEvent logEvent) => Add(logEvent);
         }
 
         [Fact]

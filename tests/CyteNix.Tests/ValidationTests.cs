@@ -100,6 +100,17 @@ namespace CyteNix.Tests
         }
 
         [Fact]
+        public void AFormWithoutExtractionResultsHasItsTabsAndNoFields()
+        {
+            var vm = sample.Load();
+
+            vm.FieldsViewModel.GenerateFieldsCollection(null);
+
+            Assert.Empty(vm.FieldsViewModel.Fields);
+            Assert.Equal(2, vm.FieldsViewModel.Tabs.Count);
+        }
+
+        [Fact]
         public void AnEmptyTableThatMayNotBeEmptyGetsARowWithTheMessage()
         {
             var vm = sample.Load();

@@ -111,7 +111,7 @@ namespace CyteNix.Data
 		}
 
 		private bool isShowAdminButtons = false;
-		public bool IsShowAdminButtons { get => isShowAdminButtons; set { isShowAdminButtons = !isShowAdminButtons; StateHasChanged?.Invoke(ViewRegions.All); } }
+		public bool IsShowAdminButtons { get => isShowAdminButtons; set { isShowAdminButtons = value; StateHasChanged?.Invoke(ViewRegions.All); } }
 		/// <summary>
 		/// Toggle high contrast IsEnableHighContrast true/false
 		/// </summary>
@@ -452,7 +452,7 @@ namespace CyteNix.Data
 
 		internal void SelectNextDocumentsPage()
 		{
-			int numPages = Documents.Count / DocumentsPerPage;
+			int numPages = (Documents.Count - 1) / DocumentsPerPage;
 			numPages += 1;
 			if (DocumentsPagerIndex < numPages)
 			{

@@ -123,6 +123,8 @@ public class JsInteropHelper : IDisposable
         }
         catch (Exception ex)
         {
+            Log.Error(ex, "Error handling zone selection");
+            ViewModel.SendError("Message_Error_GeneralError");
             ViewModel.StateHasChanged(ViewRegions.Zones);
         }
     }
@@ -159,7 +161,7 @@ public class JsInteropHelper : IDisposable
         }
         catch (Exception ex)
         {
-
+            Log.Error(ex, "Error handling key down {key}", key);
         }
     }
 

@@ -34,9 +34,9 @@ public class PagesViewModel : IDisposable
 
     public PagesViewModel(TreeDocumentViewModel doc, SettingsProfile settings, BaseBatchViewModel parent)
     {
-        this.Document = doc;
         this.Settings = settings;
         this.Parent = parent;
+        this.Document = doc;
     }
 
     internal BaseBatchViewModel Parent { get; set; }
@@ -166,7 +166,7 @@ public class PagesViewModel : IDisposable
                         {
                             alt.Line = null;
                         }
-                        if (alt.Line != null && alt.PageIndex > idx)
+                        if (alt.Line != null && alt.MediaIndex == 0 && alt.PageIndex > idx)
                         {
                             alt.PageIndex--;
                         }

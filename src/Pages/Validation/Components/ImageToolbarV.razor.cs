@@ -50,7 +50,7 @@ namespace CyteNix.Pages.Validation.Components
             builder.AddAttribute(3, "class", "iconbutton icongrey iconsmall");
             builder.AddAttribute(4, "style", "margin-left: 32px;");
             builder.AddAttribute(5, "title", L["Button_Page_First_ToolTip"].Value);
-            builder.AddAttribute(6, "onclick", EventCallback.Factory.Create<MouseEventArgs>(this, () => { ImgVm.PageFirst(); }));
+            builder.AddAttribute(6, "onclick", EventCallback.Factory.Create<MouseEventArgs>(this, () => { ImgVm?.PageFirst(); }));
             builder.AddMarkupContent(7, "<svg class=\"icon\"><use xlink:href=\"#icon-arrowdoubleleft\"></use></svg>");
             builder.CloseElement();
             builder.AddMarkupContent(8, "\r\n\r\n    ");
@@ -58,7 +58,7 @@ namespace CyteNix.Pages.Validation.Components
             builder.OpenElement(9, "button");
             builder.AddAttribute(10, "class", "iconbutton icongrey iconsmall");
             builder.AddAttribute(11, "title", L["Button_Page_Previous_ToolTip"].Value);
-            builder.AddAttribute(12, "onclick", EventCallback.Factory.Create<MouseEventArgs>(this, () => { ImgVm.PagePrev(); }));
+            builder.AddAttribute(12, "onclick", EventCallback.Factory.Create<MouseEventArgs>(this, () => { ImgVm?.PagePrev(); }));
             builder.AddMarkupContent(13, "<svg class=\"icon\"><use xlink:href=\"#icon-arrowleft\"></use></svg>");
             builder.CloseElement();
 
@@ -83,7 +83,7 @@ namespace CyteNix.Pages.Validation.Components
             builder.OpenElement(25, "button");
             builder.AddAttribute(26, "class", "iconbutton icongrey iconsmall");
             builder.AddAttribute(27, "title", L["Button_Page_Next_ToolTip"].Value);
-            builder.AddAttribute(28, "onclick", EventCallback.Factory.Create<MouseEventArgs>(this, () => { ImgVm.PageNext(); }));
+            builder.AddAttribute(28, "onclick", EventCallback.Factory.Create<MouseEventArgs>(this, () => { ImgVm?.PageNext(); }));
             builder.AddMarkupContent(29, "<svg class=\"icon\"><use xlink:href=\"#icon-arrowright\"></use></svg>");
             builder.CloseElement();
             builder.AddMarkupContent(30, "\r\n\r\n    ");
@@ -91,7 +91,7 @@ namespace CyteNix.Pages.Validation.Components
             builder.OpenElement(31, "button");
             builder.AddAttribute(32, "class", "iconbutton icongrey iconsmall");
             builder.AddAttribute(33, "title", L["Button_Page_Last_ToolTip"].Value);
-            builder.AddAttribute(34, "onclick", EventCallback.Factory.Create<MouseEventArgs>(this, () => { ImgVm.PageLast(); }));
+            builder.AddAttribute(34, "onclick", EventCallback.Factory.Create<MouseEventArgs>(this, () => { ImgVm?.PageLast(); }));
             builder.AddMarkupContent(35, "<svg class=\"icon\"><use xlink:href=\"#icon-arrowdoubleright\"></use></svg>");
             builder.CloseElement();
             builder.AddMarkupContent(36, "\r\n\r\n    <div class=\"vlgrey\"></div>\r\n\r\n    ");
@@ -136,7 +136,7 @@ namespace CyteNix.Pages.Validation.Components
             builder.AddAttribute(64, "title", L["Button_Page_Delete_ToolTip"].Value);
             builder.OpenElement(65, "svg");
             builder.AddAttribute(66, "class", "icon");
-            builder.AddAttribute(67, "onclick", EventCallback.Factory.Create<MouseEventArgs>(this, () => { PagesVm.RemovePage(); }));
+            builder.AddAttribute(67, "onclick", EventCallback.Factory.Create<MouseEventArgs>(this, () => { PagesVm?.RemovePage(); }));
             builder.AddMarkupContent(68, "<use xlink:href=\"#icon-delete\"></use>");
             builder.CloseElement();
             builder.CloseElement();
@@ -147,7 +147,7 @@ namespace CyteNix.Pages.Validation.Components
             builder.AddAttribute(72, "title", L["Button_Page_SplitAndKeep_ToolTip"].Value);
             builder.OpenElement(73, "svg");
             builder.AddAttribute(74, "class", "icon");
-            builder.AddAttribute(75, "onclick", EventCallback.Factory.Create<MouseEventArgs>(this, () => { PagesVm.SplitDocument<TreeDocumentViewModelV>(false); }));
+            builder.AddAttribute(75, "onclick", EventCallback.Factory.Create<MouseEventArgs>(this, () => { PagesVm?.SplitDocument<TreeDocumentViewModelV>(false); }));
             builder.AddMarkupContent(76, "<use xlink:href=\"#icon-splitcopy\"></use>");
             builder.CloseElement();
             builder.CloseElement();
@@ -158,7 +158,7 @@ namespace CyteNix.Pages.Validation.Components
             builder.AddAttribute(80, "title", L["Button_Page_SplitAndClear_ToolTip"].Value);
             builder.OpenElement(81, "svg");
             builder.AddAttribute(82, "class", "icon");
-            builder.AddAttribute(83, "onclick", EventCallback.Factory.Create<MouseEventArgs>(this, () => { PagesVm.SplitDocument<TreeDocumentViewModelV>(true); }));
+            builder.AddAttribute(83, "onclick", EventCallback.Factory.Create<MouseEventArgs>(this, () => { PagesVm?.SplitDocument<TreeDocumentViewModelV>(true); }));
             builder.AddMarkupContent(84, "<use xlink:href=\"#icon-splitclear\"></use>");
             builder.CloseElement();
             builder.CloseElement();

@@ -258,7 +258,7 @@ namespace CyteNix.Data.Validation
                     }
 
                     FieldsViewModel.Settings = specificDocSettings;
-                    BatchFieldsViewModel.Settings = specificDocSettings;
+                    BatchFieldsViewModel.Settings = DocProcess.ExternalActivitySettings as ValidationSettings;
                     PagesViewModel.Settings = specificDocSettings;
                     ImageViewerViewModel.Settings = specificDocSettings;
                     LoadOcrResults(doc);
@@ -364,7 +364,7 @@ namespace CyteNix.Data.Validation
                     catch (Exception ex)
                     {
                         SendError(ex.Message);
-                        return;
+                        throw;
                     }
 
                     Log.Debug("Batch loaded");

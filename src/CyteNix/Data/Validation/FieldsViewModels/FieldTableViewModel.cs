@@ -144,7 +144,7 @@ namespace CyteNix.Data.Validation.FieldsViewModels
             get => this.Rows.Any(p => p.Fields.Any(q => q.IsModified));
 			set { }
 		}
-        public override bool IsConfirmed { get => this.Rows.Any(p => p.FirstInvalidField != null); }
+        public override bool IsConfirmed { get => !this.Rows.Any(p => p.FirstInvalidField != null); }
         public override bool IsForced
         {
             get => false;
@@ -164,7 +164,10 @@ namespace CyteNix.Data.Validation.FieldsViewModels
                     else
                     {
 						this.rows.Remove(SelectedRow);
-						this.AddRow();
+						if (!this.rows.Any())
+						{
+							this.AddRow();
+						}
 					}
 					
                     

@@ -266,8 +266,9 @@ namespace CyteNix.Data.Validation.ImageViewerViewModels
                     return;
                 }
 
-                if (PageIndex != value && value <= PageCount)
+                if (PageIndex != value && value < PageCount)
                 {
+                    int previousPageIndex = pageIndex;
                     pageIndex = value;
                     if (pageIndex < 0)
                     {
@@ -307,6 +308,8 @@ namespace CyteNix.Data.Validation.ImageViewerViewModels
                     catch (Exception ex)
                     {
                         Log.Error(ex, "Could not load image {pageIndex}", pageIndex);
+                        pageIndex = previousPageIndex;
+                        Parent.SendError("Message_Error_GeneralError", null, "");
                     }
 
                     #endregion

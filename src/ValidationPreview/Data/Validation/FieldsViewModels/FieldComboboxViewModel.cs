@@ -84,7 +84,7 @@ public class FieldComboboxViewModel : FieldBaseViewModel
             if (index != -1)
             {
                 if (!Field.ExtractionResult.Value.Equals(Items[index].Value, StringComparison.OrdinalIgnoreCase) 
-                    && !Field.ExtractionResult.DisplayValue.Equals(Items[index].DisplayValue, StringComparison.OrdinalIgnoreCase))
+                    || !Field.ExtractionResult.DisplayValue.Equals(Items[index].DisplayValue, StringComparison.OrdinalIgnoreCase))
                     Field.ExtractionResult.IsValidationModified = true;
 
                 Field.ExtractionResult.Value = Items[index].Value;
@@ -110,6 +110,6 @@ public class FieldComboboxViewModel : FieldBaseViewModel
 
         if (string.IsNullOrWhiteSpace(Field.ExtractionResult.Value) && !string.IsNullOrWhiteSpace(Field.ExtractionResult.DisplayValue))
             Field.ExtractionResult.Value = Field.ExtractionResult.DisplayValue;
-        base.ValidateField(docProcess, true);
+        base.ValidateField(docProcess, moveToNextField);
     }
 }

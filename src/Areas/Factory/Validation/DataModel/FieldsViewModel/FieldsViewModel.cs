@@ -172,7 +172,7 @@ public class FieldsViewModel : BaseFieldsViewModel, IDisposable
 
         foreach (ValidationField fieldVal in fields)
         {
-            IExtractionResult match = results.Results.FirstOrDefault(p => p.ExtractionField.Name.Equals(fieldVal.Name, StringComparison.InvariantCultureIgnoreCase));
+            IExtractionResult match = results?.Results.FirstOrDefault(p => p.ExtractionField.Name.Equals(fieldVal.Name, StringComparison.InvariantCultureIgnoreCase));
             if (fieldVal != null && match != null)
                 fieldVal.ExtractionResult = match;
         }
@@ -598,7 +598,7 @@ public class FieldsViewModel : BaseFieldsViewModel, IDisposable
     
     #region Dispose
 
-    protected virtual void Dispose(bool disposing)
+    protected override void Dispose(bool disposing)
     {
         if (isDisposed)
         {
@@ -612,6 +612,7 @@ public class FieldsViewModel : BaseFieldsViewModel, IDisposable
             Fields?.ForEach(p => p.Dispose());
             Fields?.Clear();
             fields = null;
+            ((ScriptEventHelperV)BaseParent.ScriptEventHelper).RefreshFields -= ScriptEventHelper_RefreshFields;
             BaseParent = null;
         }
 

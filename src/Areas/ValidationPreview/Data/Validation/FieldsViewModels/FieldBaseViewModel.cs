@@ -408,7 +408,7 @@ namespace CyteNix.Data.Validation.FieldsViewModels
                     trainableLocator = comboLocator.ComboItems.FirstOrDefault(p => p.Locator is ITrainable)?.Locator as ITrainable;
                 }
 
-                if (trainableLocator != null)
+                if (trainableLocator != null && trainableLocator.TrainingActivated && !Field.IsReadOnly)
                 {
                     this.Field.ExtractionResult.TrainingState = TrainingStates.TrainingWillBeExecuted;
                 }

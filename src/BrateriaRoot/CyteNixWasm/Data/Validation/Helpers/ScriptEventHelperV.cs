@@ -417,7 +417,7 @@ internal class ScriptEventHelperV : ScriptEventHelperBase
             field.Items.Add(
                 new ValidationListItem(mostSelectedAlternative.DisplayValue, mostSelectedAlternative.Value)
             );
-            foreach (var item in items)
+            foreach (var item in items.Where(p => (p.Item as ValidationListItem)?.Value != mostSelectedAlternative.Value))
             {
                 field.Items.Add((item.Item as ValidationListItem)!);
             }
