@@ -229,10 +229,10 @@ internal class ScriptEventHelperV : ScriptEventHelperBase
 
         try
         {
-            var papaScript = new SCProcess();
-            papaScript.Initialize(batch);
-            script.Batch = papaScript;
-            script.Batch_Loaded(papaScript);
+            var scriptBatch = new SCProcess();
+            scriptBatch.Initialize(batch);
+            script.Batch = scriptBatch;
+            script.Batch_Loaded(scriptBatch);
         }
         catch (Exception ex)
         {
@@ -264,10 +264,10 @@ internal class ScriptEventHelperV : ScriptEventHelperBase
 
         try
         {
-            var papaScript = new SCProcess();
-            papaScript.Initialize(batch);
-            script.Batch = papaScript;
-            script.Batch_Closed(papaScript, state);
+            var scriptBatch = new SCProcess();
+            scriptBatch.Initialize(batch);
+            script.Batch = scriptBatch;
+            script.Batch_Closed(scriptBatch, state);
             return true;
         }
         catch (Exception ex)

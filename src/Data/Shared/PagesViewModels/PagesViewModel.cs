@@ -321,8 +321,8 @@ public class PagesViewModel : IDisposable
                     origMedium.PageCount = origMedium.ValidationPages.Count;
                     splitMedium.PageCount = splitMedium.ValidationPages.Count;
 
-                    var oldDocumentViewModel = Activator.CreateInstance(typeof(T), splitDoc, batch, batch.DocProcess, this.Settings) as T;
-                    this.Parent.Documents.Insert(this.Parent.Documents.IndexOf(doc) + 1, oldDocumentViewModel);
+                    var splitDocumentViewModel = Activator.CreateInstance(typeof(T), splitDoc, batch, batch.DocProcess, this.Settings) as T;
+                    this.Parent.Documents.Insert(this.Parent.Documents.IndexOf(doc) + 1, splitDocumentViewModel);
                     batch.CurrentDocumentViewer = batch.Documents.First(p => p?.Document == splitDoc);
                     batch.ScriptEventHelper.ProcessAfterDocumentSplit(splitDoc, doc.Document, this.Settings.Name, clearFields);
                 }

@@ -205,15 +205,15 @@ namespace CyteNix.Data.Validation.ImageViewerViewModels
         /// <summary>
         /// Sets the page viewer by index.
         /// </summary>
-        /// <param name="s">The s.</param>
-        internal void SetPageIndexViewer(object s)
+        /// <param name="sIndex">The 1-based page index.</param>
+        internal void SetPageIndexViewer(object sIndex)
         {
             try
             {
-                int p = int.Parse(s.ToString());
-                if (p > 0 && p <= PageCount)
+                int index = int.Parse(sIndex.ToString());
+                if (index > 0 && index <= PageCount)
                 {
-                    PageIndexViewer = p;
+                    PageIndexViewer = index;
                 }
             }
             catch (Exception) { }

@@ -23,25 +23,25 @@ namespace CyteNix.Data.Validation.StructureViewModels
             get
             {
                 var settings = DocProcess.ExternalActivitySettings as CEActValidation.Settings.ValidationSettings;
-                CEActValidation.Settings.ValidationSettings ser = null;
+                CEActValidation.Settings.ValidationSettings specificSettings = null;
                 if (settings.ProfileType == CEActValidation.Settings.ValidationProfileTypes.Single)
                 {
-                    ser = settings;
+                    specificSettings = settings;
                 }
                 else
                 {
-                    ser = settings.ProfileMappings
+                    specificSettings = settings.ProfileMappings
                         .FirstOrDefault(p =>
                             Document.DocumentTypes.Any(q =>
                                 q.Name.Equals(p.DocumentType, StringComparison.InvariantCultureIgnoreCase)))?.Profile;
                 }
 
-                if(ser == null)
+                if(specificSettings == null)
                 {
-                    ser = new ValidationSettings();
+                    specificSettings = new ValidationSettings();
                 }
 
-                return ser;
+                return specificSettings;
             }
         }
 
