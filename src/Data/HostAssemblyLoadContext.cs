@@ -30,9 +30,7 @@ namespace CyteNix.Data
             var alc = new HostAssemblyLoadContext(assemblyPath);
             alcWeakRef = new WeakReference(alc);
             // Load the assembly into it
-            Assembly assembly = alc.LoadFromAssemblyPath(assemblyPath);
-
-            var diassemblies1 = AssemblyLoadContext.Default.Assemblies;
+            alc.LoadFromAssemblyPath(assemblyPath);
             // Unload the context
             alc.Unload();
         }

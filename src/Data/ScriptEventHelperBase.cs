@@ -57,7 +57,6 @@ namespace CyteNix.Data
         protected internal void Initialize(string assemblyPath)
         {
             Alc = new HostAssemblyLoadContext(assemblyPath);
-            WeakReference ctxWeakRef = new WeakReference(Alc);
             scriptAssembly = Alc.LoadFromAssemblyPath(assemblyPath);
         }
         #endregion

@@ -450,16 +450,14 @@ namespace CyteNix.Data.Validation.FieldsViewModels
         /// </summary>
         private void UpdateLinkedFieldsForced(bool isForced)
         {
-            var components = Parent;
-
             if (Field.ValidationRule is IValidationRuleMulti)
             {
-                components.Fields.Where(p => p.Field?.ValidationRule == Field.ValidationRule || p.Field?.ValidationRule2 == Field.ValidationRule).ToList().ForEach(p => p.IsForced = true);
+                Parent.Fields.Where(p => p.Field?.ValidationRule == Field.ValidationRule || p.Field?.ValidationRule2 == Field.ValidationRule).ToList().ForEach(p => p.IsForced = true);
             }
 
             if (Field.ValidationRule2 is IValidationRuleMulti)
             {
-                components.Fields.Where(p => p.Field?.ValidationRule == Field.ValidationRule2 || p.Field?.ValidationRule2 == Field.ValidationRule2).ToList().ForEach(p => p.IsForced = true);
+                Parent.Fields.Where(p => p.Field?.ValidationRule == Field.ValidationRule2 || p.Field?.ValidationRule2 == Field.ValidationRule2).ToList().ForEach(p => p.IsForced = true);
             }
         }
 

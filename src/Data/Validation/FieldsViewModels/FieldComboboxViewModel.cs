@@ -54,14 +54,14 @@ public class FieldComboboxViewModel : FieldBaseViewModel
     {
         if (Settings is not null)
         {
-            Settings.ListTypeObject.GenerateValues((Parent as FieldsViewModel).Document, (Parent as FieldsViewModel).DocProcess, Settings.AllowEmptyField);
+            Settings.ListTypeObject.GenerateValues(Parent.Document, Parent.DocProcess, Settings.AllowEmptyField);
             Items.Clear();
             Settings.ListTypeObject.ValuesList.ForEach(p => Items.Add(p));
         }
         else
         {
             var selected = SelectedDisplayValue;
-            Parent.BaseParent.ScriptEventHelper.ProcessBeforeComboBoxDropDown((Parent as FieldsViewModel).Document, this, (Parent as FieldsViewModel).Settings.Name);
+            Parent.BaseParent.ScriptEventHelper.ProcessBeforeComboBoxDropDown(Parent.Document, this, Parent.Settings.Name);
             SelectedDisplayValue = selected;
         }
     }
@@ -105,7 +105,7 @@ public class FieldComboboxViewModel : FieldBaseViewModel
         if ((string.IsNullOrWhiteSpace(OrgValue) && !string.IsNullOrWhiteSpace(Field.ExtractionResult.DisplayValue)) || OrgValue?.Equals(Field.ExtractionResult.DisplayValue) == false)
         {
             OrgValue = Field.ExtractionResult.DisplayValue;
-            Parent.BaseParent.ScriptEventHelper.ProcessAfterFieldChanged((Parent as FieldsViewModel).Document, Field.ExtractionResult, (Parent as FieldsViewModel).Settings.Name);
+            Parent.BaseParent.ScriptEventHelper.ProcessAfterFieldChanged(Parent.Document, Field.ExtractionResult, Parent.Settings.Name);
         }
 
         if (string.IsNullOrWhiteSpace(Field.ExtractionResult.Value) && !string.IsNullOrWhiteSpace(Field.ExtractionResult.DisplayValue))

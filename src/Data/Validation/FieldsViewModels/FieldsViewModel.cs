@@ -184,8 +184,6 @@ public class FieldsViewModel : BaseFieldsViewModel, IDisposable
 
     internal override void MoveToNextField()
     {
-        BaseBatchViewModel parent = BaseParent;
-
         FieldBaseViewModel firstInvalidField = Fields.FirstOrDefault(p => ((!p.IsValid) || p.IsModified) && !p.IsForced);
 
         if (firstInvalidField is FieldTableViewModel { Settings.AllowEmptyTable: false } fieldTableViewModel && !fieldTableViewModel.Rows.Any())
@@ -227,7 +225,7 @@ public class FieldsViewModel : BaseFieldsViewModel, IDisposable
         {
             Document.ExtractionResults.Results.Where(p => p.IsValidationModified).ToList().ForEach(p => { p.IsValidationModified = false; });
 
-            parent.MoveToNextDocument();
+            BaseParent.MoveToNextDocument();
         }
     }
 

@@ -621,13 +621,12 @@ namespace CyteNix.Data.Validation.ImageViewerViewModels
         /// </summary>
         public void UpdateZoneSelectionZones()
         {
-            var parent = Parent;
             zones?.Clear();
             if (ImageWidth != 0)
             {
                 if (IsShowAllZones)
                 {
-                    foreach (var field in parent.FieldsViewModel.Fields.Where(p => p.Field != null && p.Field.IsVisible && p != Field))
+                    foreach (var field in Parent.FieldsViewModel.Fields.Where(p => p.Field != null && p.Field.IsVisible && p != Field))
                     {
                         field.Field.ExtractionResult.Alternatives
                            .Where(p => p.Line != null && p.PageIndex == PageIndex && p.MediaIndex == CurrentMediaIndex)

@@ -175,7 +175,7 @@ namespace CyteNix.Pages.Validation.Components
             builder.AddComponentParameter(77, "Width", "100%");
             builder.AddComponentParameter(78, "Height", "100%");
             builder.AddComponentParameter(79, "Pageable", false);
-            builder.AddComponentParameter(80, "PageSize", 15);
+            builder.AddComponentParameter(80, "PageSize", ViewModel.DocumentsPerPage);
             builder.AddComponentParameter(81, "Page", ViewModel.DocumentsPagerIndex);
             builder.AddComponentParameter(82, "PageChanged", EventCallback.Factory.Create<int>(this, (int value) => ViewModel.DocumentsPagerIndex = value));
             builder.AddComponentParameter(83, "Template", (RenderFragment<TreeDocumentViewModel>)(context => itemBuilder => BuildDocumentItem(itemBuilder, context)));

@@ -20,7 +20,7 @@ namespace CyteNix.Pages.Validation.Components
         [Inject] private IStringLocalizer<ValidationBatch> L { get; set; }
 
         [Parameter] public ValidationBatchViewModel BatchVm { get;set; }
-        public ImageViewerViewModel? ImgVm => BatchVm?.ImageViewerViewModel  ?? null;
+        public ImageViewerViewModel? ImgVm => BatchVm?.ImageViewerViewModel;
         public PagesViewModel? PagesVm => BatchVm?.PagesViewModel;
 
 

@@ -1,4 +1,3 @@
-using CEActValidation.Settings.ValidationRules;
 using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Components.Web;
 using CyteNix.Data.Validation.FieldsViewModels;
@@ -29,8 +28,6 @@ namespace CyteNix.Pages.Validation.Components
 
         private void FocusIn(FocusEventArgs args)
         {
-            var batchViewModel = Field.Parent as FieldsViewModel;
-            var rules = Field.Field.ValidationRule as ValidationRuleList;
         }
     }
 }
